@@ -17,6 +17,12 @@ namespace Microsoft.Web.Services3
 
         /// <summary>Kept as a setting only: requests and replies are plain SOAP.</summary>
         public bool RequireMtom { get; set; }
+
+        /// <summary>The request goes out with the wsse:Security header of RequestSoapContext.</summary>
+        protected override XmlWriter GetWriterForMessage(SoapClientMessage message, int bufferSize)
+        {
+            return new SecuringWriter(message.Stream, RequestSoapContext.Security);
+        }
     }
 }
 
@@ -94,7 +100,7 @@ namespace Microsoft.Web.Services3.Security
         public SignatureOptions SignatureOptions { get; set; } = SignatureOptions.IncludeSoapBody;
 
         /// <summary>Made when the message is signed.</summary>
-        public SignedInfo SignedInfo { get; private set; }
+        public SignedInfo SignedInfo { get; internal set; }
 
         /// <summary>Finds the element that carries idValue in an unqualified Id attribute.</summary>
         public virtual XmlElement GetIdElement(XmlDocument document, string idValue)
