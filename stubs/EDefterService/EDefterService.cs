@@ -36,11 +36,8 @@ namespace EDefterService
         /// <summary>Usage: EDefterService.exe PORT</summary>
         public static void Main(string[] args)
         {
-            using (var server = new EDefterServer(int.Parse(args[0])))
-            {
-                Console.WriteLine("e-Defter service replacement at " + server.Url);
-                Thread.Sleep(Timeout.Infinite);
-            }
+            Console.WriteLine("e-Defter service replacement at " + new EDefterServer(int.Parse(args[0])).Url);
+            Thread.Sleep(Timeout.Infinite);
         }
 
         public void Dispose()
