@@ -36,9 +36,14 @@ namespace ma3api_xmlsignature_test.docs.samples.src.xmlsig.samples
             }
         }
 
+        /// <summary>Resolves the three policy URLs that TestProfiles names to the policy documents in
+        /// docs/config/policies/, named as in their URLs.</summary>
         public static IResolver getPolicyResolver()
         {
-            throw new NotSupportedException("İmza politikası çözücüsü henüz yok");
+            UriToFileResolver resolver = new UriToFileResolver();
+            foreach (String name in new[] { "XML_216792121157511.xml", "XML_216792121157521.xml", "XML_216792121157531.xml" })
+                resolver.register("http://www.eimza.gov.tr/EimzaPolitikalari/" + name, XmlApiTestConstants.TEST_PROJECT_FOLDER + "/docs/config/policies/" + name);
+            return resolver;
         }
     }
 }

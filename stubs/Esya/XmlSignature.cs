@@ -156,7 +156,7 @@ namespace tr.gov.tubitak.uekae.esya.api.xmlsignature
             ValidationResult result = new ValidationResult();
             foreach (XmlElement reference in select(Element, "ds:SignedInfo/ds:Reference"))
                 result.add("Reference URI='" + reference.GetAttribute("URI") + "'", () => digest(referenceData(reference)) == one(reference, "ds:DigestValue").InnerText);
-            X509Certificate2 cert = new X509Certificate2(Convert.FromBase64String(one(Element, "ds:KeyInfo/ds:X509Data/ds:X509Certificate").InnerText));
+            X509Certificate2 cert = keyInfoCertificate();
             result.add("SignatureValue", () => cert.GetRSAPublicKey().VerifyData(canonical(one(Element, "ds:SignedInfo")),
                 Convert.FromBase64String(one(Element, "ds:SignatureValue").InnerText), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
             result.add("SigningCertificate", () => one(Element, SIGNED_SIGNATURE_PROPERTIES + "xades:SigningCertificate/xades:Cert/xades:CertDigest/ds:DigestValue").InnerText == digest(cert.RawData));

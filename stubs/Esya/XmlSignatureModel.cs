@@ -114,6 +114,20 @@ namespace tr.gov.tubitak.uekae.esya.api.xmlsignature.resolver
         /// <returns>the document's bytes, or null when this resolver does not know the URI</returns>
         byte[] resolve(string uri);
     }
+
+    /// <summary>Resolves the URIs registered with it to local files.</summary>
+    public class UriToFileResolver : IResolver
+    {
+        private readonly Dictionary<string, string> files = new Dictionary<string, string>();
+
+        public void register(string uri, string path) { files[uri] = path; }
+
+        public byte[] resolve(string uri)
+        {
+            string path;
+            return files.TryGetValue(uri, out path) ? File.ReadAllBytes(path) : null;
+        }
+    }
 }
 
 namespace tr.gov.tubitak.uekae.esya.api.xmlsignature.model
