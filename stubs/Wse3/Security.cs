@@ -67,7 +67,6 @@ namespace Microsoft.Web.Services3.Security
     [Flags]
     public enum SignatureOptions
     {
-        IncludeNone = 0,
         IncludeSoapBody = 1,
         IncludeTimestamp = 2
     }
