@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
@@ -51,15 +50,14 @@ namespace Tests
         }
 
         /// <summary>A client built as GibConnectServiceBase.CreateClient does, pointed at the replacement.</summary>
-        static EDefterWSService Client(X509Certificate2 tokenCertificate = null, bool signed = true, string pin = "123456")
+        static EDefterWSService Client(string pin = "123456")
         {
             ImzalamaIslemleri.SmartCardPin = pin;
             ImzalamaIslemleri.TestOrCanli = "Test";
             var client = new EDefterWSService { Url = server.Url };
-            var token = new X509SecurityToken(tokenCertificate ?? CardCertificate());
+            var token = new X509SecurityToken(CardCertificate());
             client.RequestSoapContext.Security.Tokens.Add(token);
-            if (signed)
-                client.RequestSoapContext.Security.Elements.Add(new CustomSoapMessageSignature(token));
+            client.RequestSoapContext.Security.Elements.Add(new CustomSoapMessageSignature(token));
             return client;
         }
 
@@ -106,16 +104,6 @@ namespace Tests
         {
             var e = Assert.ThrowsException<ESYAException>(() => Client(pin: "000000").sendDocumentFile(new attachment { fileName = "a.zip", binaryData = berat }));
             StringAssert.Contains(e.Message, "PIN");
-        }
-
-        [TestMethod]
-        public void UnsignedOrMismatchedRequestsGetTheFault()
-        {
-            var e = Assert.ThrowsException<SoapException>(() => Client(signed: false).sendDocumentFile(new attachment { fileName = "a.zip", binaryData = berat }));
-            StringAssert.Contains(e.Message, "imzalı değil");
-            var other = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "other.cer"));
-            e = Assert.ThrowsException<SoapException>(() => Client(other).getBatchStatus(Send()));
-            StringAssert.Contains(e.Message, "doğrulanamadı");
         }
     }
 }

@@ -38,9 +38,16 @@ namespace Tests
         [TestMethod]
         public void TheSamplesStopAtTheLicenceCheck()
         {
-            Exception refused = null;
-            try { TestHelper.loadLicense(); } catch (Exception e) { refused = e; }
-            Assert.IsTrue(refused is FileNotFoundException || refused is ESYAException, "" + refused);
+            string license = XmlApiTestConstants.TEST_PROJECT_FOLDER + "/docs/config/license.xml";
+            File.WriteAllText(license, "<lisans><sahip>Deneme</sahip></lisans>");
+            try
+            {
+                StringAssert.Contains(Assert.ThrowsException<ESYAException>(() => TestHelper.loadLicense()).Message, "Lisans doğrulanamadı");
+            }
+            finally
+            {
+                File.Delete(license);
+            }
         }
 
         [TestMethod]
