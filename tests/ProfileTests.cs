@@ -1,3 +1,4 @@
+using System.Xml;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using ma3api_xmlsignature_test.docs.samples.src.xmlsig.samples;
 using xmlsig.samples;
@@ -21,6 +22,22 @@ namespace Tests
 
         [TestMethod]
         public void P4IsValid() { profiles.createP4(); profiles.verifySignatureP4(); }
+
+        [TestMethod]
+        public void TheLongTermProfilesSignTheirOwnPolicyIdentifiers()
+        {
+            profiles.createP3();
+            profiles.createP4();
+            Assert.AreEqual("urn:oid:2.16.792.1.61.0.1.5070.3.2.1", PolicyIdentifier(XmlApiTestConstants.SIGNATURE_FILENAME_P3));
+            Assert.AreEqual("urn:oid:2.16.792.1.61.0.1.5070.3.3.1", PolicyIdentifier(XmlApiTestConstants.SIGNATURE_FILENAME_P4));
+        }
+
+        private static string PolicyIdentifier(string name)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(XmlSignatureTests.Output(name));
+            return doc.GetElementsByTagName("Identifier", XmlSignatureTests.XADES)[0].InnerText;
+        }
 
         [TestMethod]
         public void AIsValid() { profiles.createA(); profiles.verifySignatureA(); }

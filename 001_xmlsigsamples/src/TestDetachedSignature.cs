@@ -88,13 +88,11 @@ namespace xmlsig.samples
                 String outputLocation = outputFolder + XmlApiTestConstants.DETACHED_SIGNATURE_FILENAME;
                 // FileMode.Create overwrites any earlier output, so each run replaces the file
                 // that validation reads.
-                System.IO.FileStream out_renamed = new System.IO.FileStream(outputLocation, System.IO.FileMode.Create);
-                //write output
-                signature.write(out_renamed);
-
-                // The stream is closed only on success; if writing throws, the file can stay
-                // locked and partly written until the process exits.
-                out_renamed.Close();
+                using (System.IO.FileStream out_renamed = new System.IO.FileStream(outputLocation, System.IO.FileMode.Create))
+                {
+                    //write output
+                    signature.write(out_renamed);
+                }
             }
             catch (XMLSignatureException exc)
             {

@@ -58,10 +58,10 @@ namespace xmlsig.samples
                 Directory.CreateDirectory(outputFolder);
                 string fileEnveloping = outputFolder + "sig_bes_enveloping.xsig";
                 // FileMode.Create overwrites an earlier output file of the same name.
-                FileStream fos = new FileStream(fileEnveloping, FileMode.Create);
-                signature.write(fos);
-                // If write throws, the stream is not closed before the catch blocks fail the test.
-                fos.Close();
+                using (FileStream fos = new FileStream(fileEnveloping, FileMode.Create))
+                {
+                    signature.write(fos);
+                }
             }
             catch (XMLSignatureException ex)
             {

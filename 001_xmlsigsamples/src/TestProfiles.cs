@@ -31,12 +31,8 @@ namespace xmlsig.samples
 
         //Dummy just for friendly appearance of names
         public static readonly int[] OID_POLICY_P2 = new int[] { 2, 16, 792, 1, 61, 0, 1, 5070, 3, 1, 1 }; //"Kısa Dönemli ve SİL Kontrollü Güvenli Elektronik İmza Politikası"
-        /// <summary>
-        /// P2, P3 and P4 hold the same identifier values, so the three profiles differ only in the
-        /// policy name and URL passed with them.
-        /// </summary>
-        public static readonly int[] OID_POLICY_P3 = new int[] { 2, 16, 792, 1, 61, 0, 1, 5070, 3, 1, 1 }; //"Uzun Dönemli ve SİL Kontrollü Güvenli Elektronik İmza Politikasıt"
-        public static readonly int[] OID_POLICY_P4 = new int[] { 2, 16, 792, 1, 61, 0, 1, 5070, 3, 1, 1 }; //"Uzun Dönemli ve ÇİSDuP Kontrollü Güvenli Elektronik İmza Politikası"
+        public static readonly int[] OID_POLICY_P3 = new int[] { 2, 16, 792, 1, 61, 0, 1, 5070, 3, 2, 1 }; //"Uzun Dönemli ve SİL Kontrollü Güvenli Elektronik İmza Politikasıt"
+        public static readonly int[] OID_POLICY_P4 = new int[] { 2, 16, 792, 1, 61, 0, 1, 5070, 3, 3, 1 }; //"Uzun Dönemli ve ÇİSDuP Kontrollü Güvenli Elektronik İmza Politikası"
 
 
         /// <summary>
