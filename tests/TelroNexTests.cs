@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using tr.gov.tubitak.uekae.esya.api.smartcard.pkcs11;
@@ -62,6 +63,14 @@ namespace Tests
             Assert.IsFalse(EDefterClient.Nitelikli);
 
             Assert.ThrowsException<IndexOutOfRangeException>(() => EDefterClient.ParametreleriAta(new[] { "BeratGonder", "123456" }));
+        }
+
+        [TestMethod]
+        public void SelectCertificateTakesTheFirstOfSeveral()
+        {
+            byte[] first = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "other.cer"));
+            byte[] second = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "softcard.cer"));
+            CollectionAssert.AreEqual(first, ImzalamaIslemleri.selectCertificate(false, false, new List<byte[]> { first, second }).getEncoded());
         }
 
         [TestMethod]

@@ -212,10 +212,17 @@ namespace ZenlaNia
             }
             public override byte[] Sign(byte[] data)
             {
-                byte[] signature = ImzalamaIslemleri.Imzala(data);
-                // The card session is logged out after every signature, even when one message is
-                // signed more than once. If Imzala throws, this logout does not run.
-                SmartCardManager.getInstance().logout();
+                byte[] signature;
+                try
+                {
+                    signature = ImzalamaIslemleri.Imzala(data);
+                }
+                finally
+                {
+                    // The card session is logged out after every signature, even when one message
+                    // is signed more than once or Imzala throws.
+                    SmartCardManager.getInstance().logout();
+                }
 
                 return signature;
             }

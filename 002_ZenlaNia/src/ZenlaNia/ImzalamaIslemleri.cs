@@ -217,9 +217,9 @@ namespace ZenlaNia
                     certNameArray[i] = certs[i].getSubject().getCommonNameAttribute();
                 }
 
-                // When more than one certificate matches, the second is always returned whatever
-                // the card holds. The name list above is built but never used.
-                int select = 1;
+                // When more than one certificate matches, the first is returned. The name list
+                // above is built but never used.
+                int select = 0;
 
                 return select >= 0 ?
                     certs[select] :
@@ -270,7 +270,6 @@ namespace ZenlaNia
 
             X509Certificate2 mCertificate = null;
 
-            CardType lCardType = MaliMuhurTipiToCardType((ImzalamaIslemleri.TMaliMuhurTipi)TelroNex.EDefterClient.MaliMuhurTipi);
             String lCardTerminal = TelroNex.EDefterClient.Terminal;
             long lCardSlot = TelroNex.EDefterClient.Slot;
             bool lQCertificateFlag = TelroNex.EDefterClient.Nitelikli;
@@ -290,6 +289,7 @@ namespace ZenlaNia
                     smartCard = new P11SmartCard(card.getmObj2());
                     smartCard.openSession(card.getmObj1());
                 } else {
+                    CardType lCardType = MaliMuhurTipiToCardType((ImzalamaIslemleri.TMaliMuhurTipi)TelroNex.EDefterClient.MaliMuhurTipi);
                     card = new Pair<long, CardType>();
                     card.setmObj1(lCardSlot);
                     card.setmObj2(lCardType);
