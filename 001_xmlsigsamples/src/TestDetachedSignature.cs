@@ -88,10 +88,10 @@ namespace xmlsig.samples
                 String outputLocation = outputFolder + XmlApiTestConstants.DETACHED_SIGNATURE_FILENAME;
                 // FileMode.Create overwrites any earlier output, so each run replaces the file
                 // that validation reads.
-                using (System.IO.FileStream out_renamed = new System.IO.FileStream(outputLocation, System.IO.FileMode.Create))
+                using (System.IO.FileStream output = new System.IO.FileStream(outputLocation, System.IO.FileMode.Create))
                 {
                     //write output
-                    signature.write(out_renamed);
+                    signature.write(output);
                 }
             }
             catch (XMLSignatureException exc)

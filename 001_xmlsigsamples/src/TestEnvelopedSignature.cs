@@ -94,7 +94,7 @@ namespace xmlsig.samples
             KeyOrSmartCardSignManager signManager = KeyOrSmartCardSignManager.Instance;
             // Certificate and signer both come from the same manager, so the key that signs
             // matches the certificate put in KeyInfo.
-            ECertificate cert = (ECertificate)signManager.getSigningCertificate();
+            ECertificate cert = signManager.getSigningCertificate();
 
             //add to signature, order is important
             signature.addKeyInfo(cert);
@@ -156,7 +156,7 @@ namespace xmlsig.samples
 
             //load signing certificate, if only one, just loads it (by smart card)
             KeyOrSmartCardSignManager signManager = KeyOrSmartCardSignManager.Instance;
-            ECertificate cert = (ECertificate)signManager.getSigningCertificate();
+            ECertificate cert = signManager.getSigningCertificate();
 
             //add to signature, order is important
             signature.addKeyInfo(cert);

@@ -42,7 +42,7 @@ namespace xmlsig.samples
 
                 //load signing certificate, if only one, just loads it (by smart card)
                 KeyOrSmartCardSignManager signManager = KeyOrSmartCardSignManager.Instance;
-                ECertificate cert = (ECertificate)signManager.getSigningCertificate();
+                ECertificate cert = signManager.getSigningCertificate();
 
                 //add to signature, order is important
                 signature.addKeyInfo(cert);

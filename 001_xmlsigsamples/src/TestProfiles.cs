@@ -75,8 +75,6 @@ namespace xmlsig.samples
         private XMLSignature createSignature()
         {
             String projectFolder = XmlApiTestConstants.TEST_PROJECT_FOLDER;
-            
-            String configFolder = projectFolder + "/docs/config/";
 
             //create signature
             XMLSignature signature = new XMLSignature(createContext());
