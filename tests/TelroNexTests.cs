@@ -33,7 +33,7 @@ namespace Tests
 
             sonuc = Path.Combine(dir, "al.txt");
             EDefterClient.ParametreleriAta(Args("OnayliBeratAl", "PAKET-1", sonuc, lisans));
-            EDefterClient.Onayli_BeralAl();
+            EDefterClient.Onayli_BeratAl();
             string[] lines = File.ReadAllLines(sonuc);
             CollectionAssert.AreEqual(new[] { "Sonuc:0", "DosyaAdi:" }, new[] { lines[0], lines[2] });
             StringAssert.StartsWith(lines[1], "Aciklama:Lisans doğrulanamadı");

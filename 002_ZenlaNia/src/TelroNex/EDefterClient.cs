@@ -157,7 +157,7 @@ namespace TelroNex
             op.BeratDurumSorgula(SmartCardPin, GonderilecekDosyaAdi, TestOrCanli, SonucDosyaAdi, LisansDosyaAdi);
         }
 
-        public static void Onayli_BeralAl()
+        public static void Onayli_BeratAl()
         {
             ZenlaNia.ZenlaNia op = new ZenlaNia.ZenlaNia();
             op.OnayliBeratAl(SmartCardPin, GonderilecekDosyaAdi, TestOrCanli, KaydedilecekDosyaYolu, SonucDosyaAdi, LisansDosyaAdi);

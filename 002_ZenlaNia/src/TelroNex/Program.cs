@@ -32,7 +32,7 @@ namespace TelroNex
                 }
                 else if (EDefterClient.Islem == "OnayliBeratAl")
                 {
-                    EDefterClient.Onayli_BeralAl();
+                    EDefterClient.Onayli_BeratAl();
                 }
                 else if (EDefterClient.Islem == "BeratDurumSorgula")
                 {
