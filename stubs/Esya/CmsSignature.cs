@@ -62,7 +62,5 @@ namespace tr.gov.tubitak.uekae.esya.api.cades.example.testconstants
     {
         /// <summary>No certificate validation policy exists in this stand-in.</summary>
         public static object getPolicy() { return null; }
-
-        public static bool getCheckQCStatement() { return false; }
     }
 }

@@ -29,12 +29,12 @@ namespace ZenlaNia
     {
         internal static string SmartCardPin { get; set; }
         internal static string ImzalanacakVeri { get; set; }
-        internal static string ImzalanananVeri { get; set; }
+        internal static string ImzalananVeri { get; set; }
         internal static string GonderilecekDosyaAdi { get; set; }
         internal static string GonderilecekDosyaTamYoluveAdi { get; set; }
         
         internal static string AlinacakDosyaId { get; set; }
-        internal static string AlinicakDosyaninYeri { get; set; }
+        internal static string AlinacakDosyaninYeri { get; set; }
         
         internal static string TestOrCanli { get; set; }
 
@@ -68,8 +68,6 @@ namespace ZenlaNia
         /// </summary>
         internal static byte[] ImzasizVeriImzala(byte[] veri)
         {
-            string stmp = Encoding.UTF8.GetString(veri);
-
             var signedData = new BaseSignedData();
 
             ISignable signableByteArray = new SignableByteArray(veri);
@@ -78,8 +76,6 @@ namespace ZenlaNia
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters[EParameters.P_VALIDATE_CERTIFICATE_BEFORE_SIGNING] = false;
             parameters[EParameters.P_CERT_VALIDATION_POLICY]=TestConstants.getPolicy();
-
-            bool checkQCStatement = TestConstants.getCheckQCStatement();
 
             // When no terminal is found, this can be null. It is still passed to getSigner and
             // addSigner.
@@ -101,10 +97,7 @@ namespace ZenlaNia
             // Logging out after addSigner means later signing needs a fresh signer and PIN entry.
             SmartCardManager.getInstance().logout();
 
-            byte[] signedArray = signedData.getEncoded();
-
-            stmp = Encoding.UTF8.GetString(signedArray);
-            return signedArray;
+            return signedData.getEncoded();
         }
 
         /// <summary>
@@ -116,8 +109,6 @@ namespace ZenlaNia
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters[EParameters.P_VALIDATE_CERTIFICATE_BEFORE_SIGNING] = false;
             parameters[EParameters.P_CERT_VALIDATION_POLICY]=TestConstants.getPolicy();
-            bool checkQCStatement = TestConstants.getCheckQCStatement();
-
             ECertificate signingCertificate = SmartCardManager.getInstance().getSignatureCertificate(false, false);
 
             //To sign with our smart card we need a signer instance from Smart card manager
